@@ -60,7 +60,7 @@ namespace CalvaLin
 
                 if (reader.HasRows)
                 {
-                    retVal = Convert.ToString(reader.GetValue(0).ToString());
+                    retVal = reader.GetValue(0).ToString();
                 }
 
                 reader.Close();

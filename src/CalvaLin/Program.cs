@@ -20,10 +20,8 @@ namespace CalvaLin
             Console.ForegroundColor = ConsoleColor.DarkBlue;
             Console.Clear();
 
-            Assembly asm = Assembly.GetExecutingAssembly();
-            AssemblyName asmName = asm.GetName();
             //** display title
-            Console.Title = String.Format("Sage 50 (US) Export {0}", asmName.Version.ToString());
+            Console.Title = String.Format("Sage 50 (US) Export {0}", Assembly.GetExecutingAssembly().GetName().Version);
 
             //** check arguments
             if (args.Length != 0)
@@ -31,8 +29,8 @@ namespace CalvaLin
                 //** get arguments 
                 string[] delimiters = { "|||" };
                 string[] arrArgs = args[0].Split(delimiters, StringSplitOptions.None);
-                string sLoginCredentials = arrArgs[0].ToString();
-                sLogPath = arrArgs[1].ToString() + @"\";
+                string sLoginCredentials = arrArgs[0];
+                sLogPath = arrArgs[1] + @"\";
                 WriteToFile(Console.Title);
 
                 //** build datset list
