@@ -85,7 +85,7 @@ namespace CalvaLin
                 throw new Exception("db.getDataReader(): " + ex.Message);
             }
         }
-        public static string getSageComanyPath()
+        public static string getSageCompanyPath()
         {
             try
             {
