@@ -33,7 +33,7 @@ namespace CalvaLin
                 sLogPath = arrArgs[1] + @"\";
                 WriteToFile(Console.Title);
 
-                //** build datset list
+                //** build dataset list
                 DataSetFilter myDS = new DataSetFilter();
                 FileStream sr = new FileStream(
                     System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath)
@@ -73,22 +73,22 @@ namespace CalvaLin
                         for (int i = 0; i < myDS.tblFilter.Count; i++)
                         {
                             string sTransType = myDS.tblFilter[i].P1.ToString();
-                            string sInvoiceNum = myDS.tblFilter[i].P2.ToString();
+                            string sTransNum = myDS.tblFilter[i].P2.ToString();
                             switch (sTransType)
                             {
 
                                 case "I":
-                                    WriteToFile(string.Format("Invoice: {0}", sInvoiceNum));
-                                    Console.WriteLine(sInvoiceNum);
-                                    if (!Sage.createInvoice(sInvoiceNum))
+                                    WriteToFile(string.Format("Invoice: {0}", sTransNum));
+                                    Console.WriteLine(sTransNum);
+                                    if (!Sage.createInvoice(sTransNum))
                                     {
                                         iErrorCount++;
                                     }
                                     break;
                                 case "P":
-                                    WriteToFile(string.Format("Purchase Order: {0}", sInvoiceNum));
-                                    Console.WriteLine(sInvoiceNum);
-                                    if (!Sage.createPO(sInvoiceNum))
+                                    WriteToFile(string.Format("Purchase Order: {0}", sTransNum));
+                                    Console.WriteLine(sTransNum);
+                                    if (!Sage.createPO(sTransNum))
                                     {
                                         iErrorCount++;
                                     }
